@@ -121,7 +121,7 @@ namespace OR2101API
         /// <returns></returns>
         public static byte[] SetRfPower(int[] power)
         {
-            // A null return passes straight on to ReaderAPI.SetPower, which hands it to WriteData.
+            // On a null return ReaderAPI.SetPower sends nothing and returns null.
             if (power == null ||
                 power.Length < 4)
             {

@@ -74,7 +74,12 @@ namespace OR2101API
         /// <returns></returns>
         public static byte[] SetPower(int[] buffer)
         {
-            ReaderUtil.GetInstance().WriteData(Cmd.SetRfPower(buffer));
+            byte[] frame = Cmd.SetRfPower(buffer);
+            if (frame == null)
+            {
+                return null;
+            }
+            ReaderUtil.GetInstance().WriteData(frame);
             System.Threading.Thread.Sleep(50);
             byte[] org = ReaderUtil.GetInstance().ReadData();
             if (org == null)

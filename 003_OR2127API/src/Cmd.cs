@@ -151,8 +151,8 @@ namespace OR2127API
         /// <returns></returns>
         public static byte[] SetRfPower(int[] power)
         {
-            // A null or short array yields a null frame, which the caller passes to WriteData
-            // unchecked.
+            // A null or short array yields a null frame, on which ReaderAPI.SetPower sends nothing
+            // and returns null.
             if (power == null || power.Length < 4)
             {
                 return null;
@@ -240,7 +240,7 @@ namespace OR2127API
         /// <returns></returns>
         public static byte[] ReSet()
         {
-            byte[] buff = new byte[6];
+            byte[] buff = new byte[5];
             buff[0] = 0x0A;
             buff[1] = 0xFF;
             buff[2] = 0x02;

@@ -69,7 +69,12 @@ namespace OR2127API
         /// <returns></returns>
         public static byte[] SetPower(int[] buffer)
         {
-            ReaderUtil.GetInstance().WriteData(Cmd.SetRfPower(buffer));
+            byte[] frame = Cmd.SetRfPower(buffer);
+            if (frame == null)
+            {
+                return null;
+            }
+            ReaderUtil.GetInstance().WriteData(frame);
             System.Threading.Thread.Sleep(50);
             byte[] data = ReaderUtil.GetInstance().ReadData();
             if (data == null)
