@@ -176,6 +176,24 @@ namespace OR2127.UserControls
             {
                 Write();
             }
+            else if (rbLock.IsChecked == true)
+            {
+                LogResult(mainWindow.readerManager.LockTag(tbLPwd.Text, 1, out string Responses), "锁定", Responses);
+            }
+            else if (rbKill.IsChecked == true)
+            {
+                LogResult(mainWindow.readerManager.KillTag(tbKPwd.Text, 1, out string Responses), "销毁", Responses);
+            }
+            else if (rbFliter.IsChecked == true)
+            {
+                LogResult(mainWindow.readerManager.SetTagFilter(tbRData.Text, out string Responses), "过滤设置", Responses);
+            }
+        }
+
+        private void LogResult(bool result, string operation, string Responses)
+        {
+            mainWindow.LogShow(operation + (result ? "成功！" : "失败！"));
+            Console.WriteLine(Responses);
         }
 
         private void Write()
