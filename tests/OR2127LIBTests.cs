@@ -106,6 +106,7 @@ namespace Tests
         [Fact]
         public void InventoryReportsTagsWithTheAreaAskedFor()
         {
+            Assert.Equal(0, reader.GetMode(out _));
             Assert.True(reader.SetIArea(false, 2, 2, 4, out _));
             Assert.True(reader.Inventory(out _));
             Assert.True(StandIn.WaitFor(() => tags.Select(t => t.EPC).Distinct().Count() == 2));
