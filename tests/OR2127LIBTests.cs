@@ -40,6 +40,8 @@ namespace Tests
             Assert.Equal("读写器未连接", msg);
             Assert.Null(reader.GetIP(out _));
             Assert.False(reader.ConTcp(StandIn.Host, StandIn.ClosedPort()));
+            Assert.False(reader.ConSerialPort("", 115200, out string reason));
+            Assert.NotEmpty(reason);
         }
 
         [Fact]

@@ -88,9 +88,10 @@ namespace OR2127LIB
         public bool ConnectSerialPort(string com, int baudRate, out string msg)
         {
             DisConnect();
-            SerialPort port = new SerialPort(com, baudRate, Parity.None, 8, StopBits.One);
+            SerialPort port;
             try
             {
+                port = new SerialPort(com, baudRate, Parity.None, 8, StopBits.One);
                 port.Open();
             }
             catch (Exception ex)
