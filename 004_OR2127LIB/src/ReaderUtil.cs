@@ -29,9 +29,9 @@ namespace OR2127LIB
         /// </summary>
         private const int TIMEOUT = 1000;
         /// <summary>
-        /// 标签上报的命令字，与Agreement.DataReport相同
+        /// 标签上报的命令字，取自Agreement.DataReport
         /// </summary>
-        private const byte DATA_REPORT = 0x4B;
+        private static readonly byte DATA_REPORT = Agreement.DataReport()[2];
 
         private TcpClient tcpClient;
         private SerialPort serialPort;
