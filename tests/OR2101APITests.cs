@@ -37,6 +37,14 @@ namespace Tests
         }
 
         [Fact]
+        public void SetPowerReplyThatFailsItsChecksumIsNoSuccess()
+        {
+            Assert.True(reader.ConTCP(StandIn.Host, StandIn.BadChecksumPort(), out _));
+            Assert.Null(reader.SetPower(new[] { 10, 20, 30, 33 }));
+            reader.CloseCon();
+        }
+
+        [Fact]
         public void ShortPowerArrayFailsAndKeepsTheLink()
         {
             Assert.True(reader.ConTCP(StandIn.Host, device.Port, out _));

@@ -32,6 +32,29 @@ namespace Tests
             return port;
         }
 
+        /// <summary>A loopback port that answers each request with 0A FF 02 00 and a wrong checksum.</summary>
+        public static int BadChecksumPort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                using Socket link = listener.AcceptSocket();
+                try
+                {
+                    while (link.Receive(new byte[64]) > 0)
+                    {
+                        link.Send(new byte[] { 0x0A, 0xFF, 0x02, 0x00, 0x00 });
+                    }
+                }
+                catch (SocketException)
+                {
+                    // The library closed the link.
+                }
+            }) { IsBackground = true }.Start();
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
         public static bool WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 100 && !condition(); i++)

@@ -86,15 +86,15 @@ namespace OR2101API
             {
                 return null;
             }
-            // On a bad checksum this still returns a single zero byte, the same value a success
-            // status gives.
+            // On a bad checksum this returns null, as GetPower does.
             byte[] buffer2 = new byte[1];
             if (CheckRcv2(org))
             {
                 // Index 3 of the reply holds the status byte.
                 Buffer.BlockCopy(org, 3, buffer2, 0, buffer2.Length);
+                return buffer2;
             }
-            return buffer2;
+            return null;
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace OR2101API
                 }
                 catch(Exception ex)
                 {
-                    Console.WriteLine("Gen2MultiTagInventory", ex.Message);
+                    Console.WriteLine("Gen2MultiTagInventory {0}", ex.Message);
                     return null;
                 }
 

@@ -103,9 +103,12 @@ namespace OR2101API
         /// </summary>
         public void StartInventory()
         {
+            // A second call while inventory runs starts no second loop on the same link.
+            if (loopFlag)
+            {
+                return;
+            }
             loopFlag = true;
-            // Every call starts a new background thread, so calling this twice runs two loops
-            // against the same link.
             new Thread(Reader) { IsBackground = true }.Start();
         }
 
@@ -122,7 +125,7 @@ namespace OR2101API
             }
         }
 
-        private bool loopFlag;
+        private volatile bool loopFlag;
 
         /// <summary>
         /// 不断读取标签数据
@@ -192,11 +195,11 @@ namespace OR2101API
             catch (Exception ex1)
             {
                 Console.WriteLine(ex1);
-                // After an exception, the loop starts again by calling itself if it has not been
-                // stopped, so repeated failures make the stack deeper.
+                // After an exception, the loop starts again on a new thread if it has not been
+                // stopped, so repeated failures do not make the stack deeper.
                 if (loopFlag)
                 {
-                    Reader();
+                    new Thread(Reader) { IsBackground = true }.Start();
                 }
             }
         }

@@ -46,6 +46,7 @@ namespace OR2101API
         /// <returns>true/false</returns>
         public bool ConnectTcp(string ip, int port, out string exMsg)
         {
+            CloseCon();
             clientSock = new Socket(AddressFamily.InterNetwork, SocketType.Stream,
                 ProtocolType.Tcp);
             try
@@ -58,6 +59,7 @@ namespace OR2101API
             }
             catch (Exception ex)
             {
+                clientSock.Close();
                 exMsg = ex.Message;
                 return false;
             }
@@ -73,6 +75,7 @@ namespace OR2101API
         /// <returns>true/false</returns>
         public bool ConCom(string com, int port)
         {
+            CloseCon();
             try
             {
                 // The baud rate is fixed at 115200, 8N1, with no handshake, whatever value is
@@ -178,7 +181,7 @@ namespace OR2101API
                 // A serial read takes only the bytes already waiting, and with none waiting it
                 // returns an empty array, not null.
                 byte[] data = new byte[serialPort.BytesToRead];
-                serialPort.Read(data, 0, serialPort.BytesToRead);
+                serialPort.Read(data, 0, data.Length);
                 return data;
             }
             return null;
