@@ -53,8 +53,19 @@ namespace Tests
         public void WriteThenReadReaderData()
         {
             Assert.True(reader.ConTCP(StandIn.Host, device.Port, out _));
-            reader.Write(1, 2, new[] { 0x12, 0x34 });
-            Assert.Equal(new byte[] { 0 }, reader.Read(1, 2, 2));
+            Assert.Equal(new byte[] { 0 }, reader.Write(1, 2, new[] { 0x12, 0x34 }));
+            Assert.Equal(new byte[] { 0, 0x12, 0x34 }, reader.Read(1, 2, 2));
+            reader.CloseCon();
+        }
+
+        [Fact]
+        public void RepliesThatFailTheirChecksumAreNoSuccess()
+        {
+            Assert.True(reader.ConTCP(StandIn.Host, StandIn.BadChecksumPort(), out _));
+            Assert.Null(reader.SetPower(new[] { 10, 20, 30, 33 }));
+            Assert.Null(reader.GetIP());
+            Assert.Null(reader.Write(1, 2, new[] { 0x12, 0x34 }));
+            Assert.Null(reader.Read(1, 2, 2));
             reader.CloseCon();
         }
 

@@ -240,7 +240,7 @@ namespace OR2127API
         /// <returns></returns>
         public static byte[] ReSet()
         {
-            byte[] buff = new byte[6];
+            byte[] buff = new byte[5];
             buff[0] = 0x0A;
             buff[1] = 0xFF;
             buff[2] = 0x02;

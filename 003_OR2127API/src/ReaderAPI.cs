@@ -83,8 +83,7 @@ namespace OR2127API
             }
             else
             {
-                // A failed checksum still returns a one-byte array holding zero, so callers cannot
-                // tell it from a status byte of zero.
+                // A failed checksum returns null, so it cannot be taken for a status byte of zero.
                 byte[] buffer1 = new byte[1];
                 if (CheckRcv2(data))
                 {
@@ -93,7 +92,7 @@ namespace OR2127API
                 }
                 else
                 {
-                    return buffer1;
+                    return null;
                 }
 
             }
@@ -113,7 +112,7 @@ namespace OR2127API
             }
             else
             {
-                // On a checksum failure a zero-filled 12-byte array is returned rather than null.
+                // On a checksum failure null is returned, as GetPower does.
                 byte[] cmdBuffer = new byte[12];
                 if (CheckRcv2(data))
                 {
@@ -122,7 +121,7 @@ namespace OR2127API
                 }
                 else
                 {
-                    return cmdBuffer;
+                    return null;
                 }
 
             }
@@ -151,7 +150,7 @@ namespace OR2127API
                 }
                 else
                 {
-                    return buffer1;
+                    return null;
                 }
 
             }
@@ -180,7 +179,7 @@ namespace OR2127API
                 }
                 else
                 {
-                    return buffer1;
+                    return null;
                 }
 
             }
@@ -208,29 +207,29 @@ namespace OR2127API
             }
             else
             {
-                byte[] buffer1 = new byte[1];
+                // The status byte at offset 3 is returned, followed by the memory contents.
+                byte[] buffer1 = new byte[data.Length - 4];
                 if (CheckRcv2(data))
                 {
-                    // Only the status byte at offset 3 is returned, not the memory contents.
                     System.Buffer.BlockCopy(data, 3, buffer1, 0, buffer1.Length);
                 }
                 else
                 {
-                    return buffer1;
+                    return null;
                 }
                 return buffer1;
                 
             }
         }
 
-        public static void Write(int addr,int start, int[] value)
+        public static byte[] Write(int addr,int start, int[] value)
         {
             ReaderUtil.GetInstance().WriteData(Cmd.Write(addr,start, value));
             System.Threading.Thread.Sleep(50);
             byte[] data = ReaderUtil.GetInstance().ReadData();
             if (data == null)
             {
-                return ;
+                return null;
             }
             else
             {
@@ -241,8 +240,9 @@ namespace OR2127API
                 }
                 else
                 {
-                    return  ;
+                    return null;
                 }
+                return buffer1;
             }
         }
 
@@ -273,7 +273,7 @@ namespace OR2127API
                     }
                     catch(Exception ex)
                     {
-                        Console.WriteLine("Gen2MultiTagInventory", ex.Message);
+                        Console.WriteLine("Gen2MultiTagInventory {0}", ex.Message);
                         return null;
                     }
                     // The whole reply is returned, not buffvalid. The copy only proves the reply

@@ -94,6 +94,11 @@ namespace OR2127API
         /// </summary>
         public void StartInventory()
         {
+            // A second call while inventory runs starts no second loop on the same link.
+            if (loopFlag)
+            {
+                return;
+            }
             // The flag must be set before the thread starts, or the loop exits at once.
             loopFlag = true;
             Thread thread = new Thread(Reader);
@@ -113,7 +118,7 @@ namespace OR2127API
                 loopFlag = false;
             }
         }
-        private bool loopFlag;
+        private volatile bool loopFlag;
         /// <summary>
         /// 盘点线程
         /// </summary>
@@ -131,7 +136,7 @@ namespace OR2127API
 
                     // The count is read from data[5], which is only present when the reply has at
                     // least 6 bytes.
-                    if (data != null && data.Length > 4 && data[3] == 0x00)
+                    if (data != null && data.Length > 5 && data[3] == 0x00)
                     {
                         // The count is big-endian across two bytes, so 0x01 0x02 gives 258.
                         // GetTagData then truncates it to one byte.
@@ -180,11 +185,10 @@ namespace OR2127API
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
-                // Restarting by recursion adds a stack frame for every fault while inventory stays
-                // on.
+                // The loop starts again on a new thread, so repeated faults do not deepen the stack.
                 if (loopFlag)
                 {
-                    Reader();
+                    new Thread(Reader) { IsBackground = true }.Start();
                 }
             }
         }
@@ -254,10 +258,9 @@ namespace OR2127API
         /// <param name="addr"></param>
         /// <param name="start"></param>
         /// <param name="value"></param>
-        public void Write(int addr, int start, int[] value)
+        public byte[] Write(int addr, int start, int[] value)
         {
-            ReaderAPI.Write(addr, start, value);
-            return ;
+            return ReaderAPI.Write(addr, start, value);
         }
 
     }

@@ -43,18 +43,20 @@ namespace OR2127API
         /// <param name="port"></param>
         public bool ConnectTcp(string ip, int port, out string exMsg)
         {
-            // A new socket replaces the old one without closing it.
+            // The link that is open is closed before a new socket replaces it.
+            CloseCon();
             clientSock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             try
             {
                 IPEndPoint localEndPoint = new IPEndPoint(IPAddress.Parse(ip), port);
                 clientSock.Connect(localEndPoint);
-                // The state is only set after a successful connect, so a failed attempt leaves the
-                // previous state in place.
+                // The state is only set after a successful connect, so a failed attempt leaves no
+                // link open.
                 statu = 1;
             }
             catch (Exception ex)
             {
+                clientSock.Close();
                 exMsg = ex.Message;
                 return false;
             }
@@ -71,6 +73,7 @@ namespace OR2127API
         {
             // The port argument is ignored. The baud rate is always 115200, 8N1, with no
             // handshake.
+            CloseCon();
             try
             {
                 serialPort = new SerialPort(com);
@@ -168,7 +171,7 @@ namespace OR2127API
                 // The serial path reads only what is already buffered, so with nothing pending it
                 // returns an empty array rather than null.
                 byte[] rcvBytes = new byte[serialPort.BytesToRead];
-                serialPort.Read(rcvBytes, 0, serialPort.BytesToRead);
+                serialPort.Read(rcvBytes, 0, rcvBytes.Length);
                 // This discards unsent output, not pending input.
                 serialPort.DiscardOutBuffer();
                 return rcvBytes;

@@ -12,8 +12,8 @@ if (!reader.ConTCP(args[0], int.Parse(args[1]), out string error))
 Console.WriteLine("power: " + string.Join(" ", reader.GetPower()));
 Console.WriteLine("set power 20 20 20 20, status: " + string.Join(" ", reader.SetPower(new[] { 20, 20, 20, 20 })));
 Console.WriteLine("network: " + string.Join(" ", reader.GetIP()));
-reader.Write(1, 2, new[] { 0x12, 0x34 });
-Console.WriteLine("read status: " + string.Join(" ", reader.Read(1, 2, 2)));
+Console.WriteLine("write status: " + string.Join(" ", reader.Write(1, 2, new[] { 0x12, 0x34 })));
+Console.WriteLine("read status and data: " + string.Join(" ", reader.Read(1, 2, 2)));
 reader.InventoryTag += tag => Console.WriteLine("tag " + tag.EPC + " antenna " + tag.AntId);
 reader.StartInventory();
 Thread.Sleep(1000);
