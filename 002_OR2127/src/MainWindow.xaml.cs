@@ -29,11 +29,11 @@ namespace OR2127
 
         private void BtConTcp_Click(object sender, RoutedEventArgs e)
         {
-            if (string.IsNullOrEmpty(tbIP.Text) || string.IsNullOrEmpty(tbPort.Text))
+            if (string.IsNullOrEmpty(tbIP.Text) || !int.TryParse(tbPort.Text, out int port))
             {
                 return;
             }
-            if (readerManager.ConTcp(tbIP.Text, Convert.ToInt32(tbPort.Text)))
+            if (readerManager.ConTcp(tbIP.Text, port))
                 Connected("网口连接成功");
             else
                 LogShow("网口连接失败");

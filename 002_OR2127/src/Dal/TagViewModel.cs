@@ -17,7 +17,7 @@ namespace OR2127.Dal
             set
             {
                 tagData = value;
-                RaisePropertyChanged("tagList");
+                RaisePropertyChanged("TagData");
                 Console.WriteLine("value");
 
 
@@ -36,7 +36,7 @@ namespace OR2127.Dal
             set
             {
                 tagDatam = value;
-                RaisePropertyChanged("mtagList");
+                RaisePropertyChanged("TagDatam");
                 Console.WriteLine("value");
 
 

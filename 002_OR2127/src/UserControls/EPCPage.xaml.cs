@@ -413,13 +413,13 @@ namespace OR2127.UserControls
         private void BtSetAlarmTime_Click(object sender, RoutedEventArgs e)
         {
             // Empty text is skipped. Limitnumber lets only digits be typed, but pasted text is not
-            // filtered, so Convert.ToInt32 can still throw.
-            if (string.IsNullOrEmpty(tbAlarmTime.Text))
+            // filtered, so text that is no number is skipped too.
+            if (!int.TryParse(tbAlarmTime.Text, out int alarmTime))
             {
                 return;
             }
 
-            if(mainWindow.readerManager.SetAlarm(Convert.ToInt32(tbAlarmTime.Text), out string Responses))
+            if(mainWindow.readerManager.SetAlarm(alarmTime, out string Responses))
             {
                 mainWindow.LogShow("设置外部报警时间成功!");
             }
@@ -446,12 +446,12 @@ namespace OR2127.UserControls
             {
                 return;
             }
-            if (string.IsNullOrEmpty(tbTime.Text))
+            if (!int.TryParse(tbTime.Text, out int time))
             {
                 return;
             }
 
-            if(mainWindow.readerManager.SetDistinct((cbDistinct.IsChecked == true),Convert.ToInt32(tbTime.Text), out string Responses))
+            if(mainWindow.readerManager.SetDistinct((cbDistinct.IsChecked == true),time, out string Responses))
             {
                 mainWindow.LogShow(Responses);
             }
@@ -487,11 +487,11 @@ namespace OR2127.UserControls
 
         private void BtSetInterval_Click(object sender, RoutedEventArgs e)
         {
-            if (string.IsNullOrEmpty(tbInterval.Text))
+            if (!int.TryParse(tbInterval.Text, out int interval))
             {
                 return;
             }
-            if(mainWindow.readerManager.SetInterval(Convert.ToInt32(tbInterval.Text), out string Responses))
+            if(mainWindow.readerManager.SetInterval(interval, out string Responses))
             {
                 mainWindow.LogShow("设置标签读取间隔成功!");
             }

@@ -234,11 +234,11 @@ namespace OR2127.UserControls
         /// </summary>
         private void BtSetPower_Click(object sender, RoutedEventArgs e)
         {
-            // An empty box sends nothing and logs nothing.
-            if (string.IsNullOrEmpty(tbPower.Text))
+            // An empty box, or text that is no number, sends nothing and logs nothing.
+            if (!int.TryParse(tbPower.Text, out int power))
                 return;
             string error;
-            if (mainWindow.readerManager.SetPower(Convert.ToInt32(tbPower.Text), out error))
+            if (mainWindow.readerManager.SetPower(power, out error))
                 mainWindow.LogShow("功率设置成功");
             else
                 mainWindow.LogShow("功率设置失败");
@@ -304,12 +304,13 @@ namespace OR2127.UserControls
         /// </summary>
         private void BtSetNet_Click(object sender, RoutedEventArgs e)
         {
-            // All four fields must be filled, or nothing is sent and nothing is logged.
+            // All four fields must be filled, and the port a number, or nothing is sent and nothing
+            // is logged.
             if(
                 string.IsNullOrEmpty(tbIP.Text)||
                 string.IsNullOrEmpty(tbGateway.Text)||
                 string.IsNullOrEmpty(tbMask.Text)||
-                string.IsNullOrEmpty(tbPort.Text))
+                !int.TryParse(tbPort.Text, out int port))
             {
                 return;
             }
@@ -318,7 +319,7 @@ namespace OR2127.UserControls
                 IP = tbIP.Text,
                 Gateway = tbGateway.Text,
                 Mask = tbMask.Text,
-                Port = Convert.ToInt32(tbPort.Text)
+                Port = port
             };
             string error;
             if (mainWindow.readerManager.SetIP(iPEntity, out error))
