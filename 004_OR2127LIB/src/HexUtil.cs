@@ -36,7 +36,7 @@ namespace OR2127LIB
             // Spaces are removed first, so "A5 00" and "A500" parse the same way.
             hexString = hexString.Replace(" ", "");
             if ((hexString.Length % 2) != 0)
-                hexString += " ";
+                hexString += "0";
             byte[] returnBytes = new byte[hexString.Length / 2];
             for (int i = 0; i < returnBytes.Length; i++)
                 returnBytes[i] = Convert.ToByte(hexString.Substring(i * 2,2), 16);
@@ -149,7 +149,7 @@ namespace OR2127LIB
             // new chunk, so such a frame is split in two.
             byte startByte = 0xA5;
             //先创建很大的byte
-            List<byte>[] list = new List<byte>[1024];
+            List<byte>[] list = new List<byte>[bytes.Length + 1];
             // Slot 0 collects any bytes that arrive before the first head. It is dropped from the
             // result.
             list[0] = new List<byte>();

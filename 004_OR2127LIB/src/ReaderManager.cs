@@ -755,8 +755,8 @@ namespace OR2127LIB
             // becomes 0.
             byte[] start = { (byte)addr };
             byte[] len = { (byte)length };
-            // Data and password are hex text. Spaces are allowed, and an odd digit count throws in
-            // StrToToHexByte.
+            // Data and password are hex text. Spaces are allowed, and an odd digit count gets a 0
+            // appended in StrToToHexByte.
             byte[] sectionData = HexUtil.StrToToHexByte(data);
             byte[] send = new byte[accessPassword.Length + storageArea.Length + start.Length + len.Length + sectionData.Length];
             accessPassword.CopyTo(send, 0);
