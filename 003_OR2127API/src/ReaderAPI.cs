@@ -207,10 +207,11 @@ namespace OR2127API
             }
             else
             {
-                // The status byte at offset 3 is returned, followed by the memory contents.
-                byte[] buffer1 = new byte[data.Length - 4];
+                byte[] buffer1;
                 if (CheckRcv2(data))
                 {
+                    // The status byte at offset 3 is returned, followed by the memory contents.
+                    buffer1 = new byte[data.Length - 4];
                     System.Buffer.BlockCopy(data, 3, buffer1, 0, buffer1.Length);
                 }
                 else
