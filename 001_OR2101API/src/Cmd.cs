@@ -160,8 +160,7 @@ namespace OR2101API
             }
             // Two's complement of the low byte, so all bytes added together come to 0 mod 256. For
             // 0A FF 02 44 the sum is 0x14F, so the checksum is 0xB1.
-            m = (byte)((byte)0xff & ((~m) + 1));
-            return (byte)m;
+            return (byte)(~m + 1);
         }
     }
 }

@@ -13,14 +13,13 @@ namespace OR2101API
         /// <param name="data"></param>
         /// <returns></returns>
 
-        static bool CheckRcv2(byte[] data)
+        static bool CheckRcv(byte[] data)
         {
             // Any reply shorter than 3 bytes is rejected before the sum is checked.
             if (data == null || data.Length < 3)
             {
                 return false;
             }
-            byte bRec = 0x00;
             int m = 0;
 
             for (int i = 0; i < data.Length - 1; i++)
@@ -28,7 +27,7 @@ namespace OR2101API
                 m += data[i];
             }
             // Same two's-complement rule as Cmd.CheckSum, applied to a received frame.
-            bRec = (byte)((byte)0xff & ((~m) + 1));
+            byte bRec = (byte)(~m + 1);
             if (data[data.Length - 1] == bRec)
             {
                 return true;
@@ -53,7 +52,7 @@ namespace OR2101API
             {
                 return null;
             }
-            if (CheckRcv2(buffer))
+            if (CheckRcv(buffer))
             {
                 byte[] buffer2 = new byte[4];
                 // Copies the four per-port power bytes that follow the status byte at index 3.
@@ -88,7 +87,7 @@ namespace OR2101API
             }
             // On a bad checksum this returns null, as GetPower does.
             byte[] buffer2 = new byte[1];
-            if (CheckRcv2(org))
+            if (CheckRcv(org))
             {
                 // Index 3 of the reply holds the status byte.
                 Buffer.BlockCopy(org, 3, buffer2, 0, buffer2.Length);
@@ -114,7 +113,7 @@ namespace OR2101API
             // Returned when the checksum fails; its zero first byte has no meaning of its own.
             byte[] data = new byte[3];
             data[0] = 0x00;
-            if (CheckRcv2(org))
+            if (CheckRcv(org))
             {
                 try
                 {
@@ -172,15 +171,14 @@ namespace OR2101API
                 return null;
             }
             //校验和检查，确认是否错误
-            if (CheckRcv2(org))
+            if (CheckRcv(org))
             {
                 //数据信息是否正确0x00成功正确
                 if (org[3] == 0x00)
                 {
-                    int cnt_g;
                     // Index 4 is the number of tag records, and the records start at index 5.
-                    cnt_g = Convert.ToInt32(org[4]);
-                    if (cnt_g < 1)
+                    int tagCount = org[4];
+                    if (tagCount < 1)
                     {
                         return lstInfo;
                     }
@@ -189,13 +187,13 @@ namespace OR2101API
                     buffer = new byte[org.Length - 6];
                     Buffer.BlockCopy(org, 5, buffer, 0, buffer.Length);
                     int index = 0;
-                    for (int i = 0; i < cnt_g; i++)
+                    for (int i = 0; i < tagCount; i++)
                     {
                         try
                         {
                             // Each record starts with its own length byte, which does not count
                             // itself, so a record takes up arrlength + 1 bytes.
-                            int arrlength = Convert.ToInt32(buffer[index]);
+                            int arrlength = buffer[index];
                             byte[] taginfo = new byte[arrlength + 1];
                             Buffer.BlockCopy(buffer, index, taginfo, 0, taginfo.Length);
                             lstInfo.Add(taginfo);

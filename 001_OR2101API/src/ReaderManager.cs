@@ -138,14 +138,14 @@ namespace OR2101API
                 ReaderAPI.ClearIDBuffer();
                 while (loopFlag)
                 {
-                    byte[] treceBuf = ReaderAPI.Gen2MultiTagInventory();
-                    if (treceBuf != null &&
-                        treceBuf.Length > 5 &&
-                        treceBuf[3] == 0x00)
+                    byte[] reply = ReaderAPI.Gen2MultiTagInventory();
+                    if (reply != null &&
+                        reply.Length > 5 &&
+                        reply[3] == 0x00)
                     {
                         // Big-endian 16-bit tag count, for example bytes 0x01 0x02 give 258.
                         // GetTagData sends only the low byte of that count.
-                        int cnt = (treceBuf[4] & 0xFF) << 8 | (treceBuf[5] & 0xFF);
+                        int cnt = (reply[4] & 0xFF) << 8 | (reply[5] & 0xFF);
                         if (cnt != 0)
                         {
                             List<byte[]> lst = ReaderAPI.GetTagData(cnt);

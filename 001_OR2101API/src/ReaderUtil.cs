@@ -13,7 +13,7 @@ namespace OR2101API
         private static readonly object syncRoot = new object();
         private static ReaderUtil instance;
         //连接类型0为没有连接 1为TCP连接 2为串口连接
-        private static int statu = 0;
+        private static int state = 0;
 
         /// <summary>
         /// 获取连接器实例，如果为空则创建
@@ -55,7 +55,7 @@ namespace OR2101API
                 // which is reported through exMsg.
                 IPEndPoint point = new IPEndPoint(IPAddress.Parse(ip), port);
                 clientSock.Connect(point);
-                statu = 1;
+                state = 1;
             }
             catch (Exception ex)
             {
@@ -87,7 +87,7 @@ namespace OR2101API
                 serialPort.DataBits = 8;
                 serialPort.Handshake = Handshake.None;
                 serialPort.Open();
-                statu = 2;
+                state = 2;
             }
             catch
             {
@@ -103,15 +103,15 @@ namespace OR2101API
         {
             // Only the transport that is marked active gets closed. When the state is 0, nothing
             // happens.
-            if (statu == 1)
+            if (state == 1)
             {
                 clientSock.Close();
-                statu = 0;
+                state = 0;
             }
-            else if (statu == 2)
+            else if (state == 2)
             {
                 serialPort.Close();
-                statu = 0;
+                state = 0;
             }
         }
 
@@ -121,7 +121,7 @@ namespace OR2101API
         public void CloseCom()
         {
             serialPort.Close();
-            statu = 0;
+            state = 0;
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace OR2101API
         public void DisConTCP()
         {
             clientSock.Close();
-            statu = 0;
+            state = 0;
         }
 
         /// <summary>
@@ -141,11 +141,11 @@ namespace OR2101API
         {
             try
             {
-                if (statu == 1)
+                if (state == 1)
                 {
                     clientSock.Send(buffer);
                 }
-                else if (statu == 2)
+                else if (state == 2)
                 {
                     serialPort.Write(buffer, 0, buffer.Length);
                 }
@@ -166,17 +166,17 @@ namespace OR2101API
         public byte[] ReadData()
         {
             // With the state at 0, this returns null without touching either transport.
-            if (statu == 1)
+            if (state == 1)
             {
                 // 接收缓冲区，约1MB
                 byte[] data = new byte[1044480];
                 // Receive blocks until data arrives and returns what is there at that moment,
                 // which may be part of a frame or more than one frame.
                 int bytenum = clientSock.Receive(data);
-                data = data.Skip(0).Take(bytenum).ToArray();
+                data = data.Take(bytenum).ToArray();
                 return data;
             }
-            else if (statu == 2)
+            else if (state == 2)
             {
                 // A serial read takes only the bytes already waiting, and with none waiting it
                 // returns an empty array, not null.
