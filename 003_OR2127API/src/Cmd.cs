@@ -261,7 +261,7 @@ namespace OR2127API
             {
                 checksum += data[i];
             }
-            return (byte)(~((byte)((byte)checksum % 0x100)) + 1);
+            return (byte)(~checksum + 1);
         }
     }
 }

@@ -10,7 +10,7 @@ namespace OR2127API
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        private static bool CheckRcv2(byte[] data)
+        private static bool CheckRcv(byte[] data)
         {
             if (data == null || data.Length < 3)
             {
@@ -22,8 +22,7 @@ namespace OR2127API
                 // Byte addition wraps automatically, so the sum stays mod 256.
                 checksum += data[i];
             }
-            byte checksum2 = (byte)(~((byte)((byte)checksum % 0x100)) + 1);
-            if (data[data.Length - 1] == checksum2)
+            if (data[data.Length - 1] == (byte)(~checksum + 1))
             {
                 return true;
             }
@@ -47,7 +46,7 @@ namespace OR2127API
             }
             else
             {
-                if (CheckRcv2(data))
+                if (CheckRcv(data))
                 {
                     byte[] cmdBuffer = new byte[4];
                     // This assumes a valid reply carries at least 8 bytes. A shorter one throws
@@ -85,7 +84,7 @@ namespace OR2127API
             {
                 // A failed checksum returns null, so it cannot be taken for a status byte of zero.
                 byte[] buffer1 = new byte[1];
-                if (CheckRcv2(data))
+                if (CheckRcv(data))
                 {
                     System.Buffer.BlockCopy(data, 3, buffer1, 0, buffer1.Length);
                     return buffer1;
@@ -114,7 +113,7 @@ namespace OR2127API
             {
                 // On a checksum failure null is returned, as GetPower does.
                 byte[] cmdBuffer = new byte[12];
-                if (CheckRcv2(data))
+                if (CheckRcv(data))
                 {
                     System.Buffer.BlockCopy(data, 4, cmdBuffer, 0, cmdBuffer.Length);
                     return cmdBuffer;
@@ -143,7 +142,7 @@ namespace OR2127API
             else
             {
                 byte[] buffer1 = new byte[1];
-                if (CheckRcv2(data))
+                if (CheckRcv(data))
                 {
                     System.Buffer.BlockCopy(data, 3, buffer1, 0, buffer1.Length);
                     return buffer1;
@@ -172,7 +171,7 @@ namespace OR2127API
             else
             {
                 byte[] buffer1 = new byte[1];
-                if (CheckRcv2(data))
+                if (CheckRcv(data))
                 {
                     System.Buffer.BlockCopy(data, 3, buffer1, 0, buffer1.Length);
                     return buffer1;
@@ -193,7 +192,6 @@ namespace OR2127API
         {
             ReaderUtil.GetInstance().WriteData(Cmd.ReSet());
             ReaderUtil.GetInstance().CloseCon();
-            return;
         }
 
         public static byte[] Read(int add, int start, int end)
@@ -208,7 +206,7 @@ namespace OR2127API
             else
             {
                 byte[] buffer1;
-                if (CheckRcv2(data))
+                if (CheckRcv(data))
                 {
                     // The status byte at offset 3 is returned, followed by the memory contents.
                     buffer1 = new byte[data.Length - 4];
@@ -235,7 +233,7 @@ namespace OR2127API
             else
             {
                 byte[] buffer1 = new byte[1];
-                if (CheckRcv2(data))
+                if (CheckRcv(data))
                 {
                     System.Buffer.BlockCopy(data, 3, buffer1, 0, buffer1.Length);
                 }
@@ -266,7 +264,7 @@ namespace OR2127API
                 // the caller's length check and counts as no tags.
                 byte[] buffvalid = new byte[3];
                 buffvalid[0] = 0x00;
-                if (CheckRcv2(buff))
+                if (CheckRcv(buff))
                 {
                     try
                     {
@@ -321,30 +319,30 @@ namespace OR2127API
                 return null;
             }
 
-            if (CheckRcv2(data))
+            if (CheckRcv(data))
             {
                 // A status byte of 0x00 means success. Any other status yields an empty list.
                 if (data[3] == 0x00)
                 {
-                    Int32 sum = Convert.ToInt32(data[4]);
-                    if (sum < 1)
+                    int tagCount = data[4];
+                    if (tagCount < 1)
                     {
                         return buffer;
                     }
                     // The record area drops the 5 header bytes and the checksum.
-                    byte[] vidBuffer = new byte[data.Length - 6];
-                    System.Buffer.BlockCopy(data, 5, vidBuffer, 0, vidBuffer.Length);
+                    byte[] records = new byte[data.Length - 6];
+                    System.Buffer.BlockCopy(data, 5, records, 0, records.Length);
                     int index = 0;
-                    for (int i = 0; i < sum; i++)
+                    for (int i = 0; i < tagCount; i++)
                     {
                         try
                         {
                             // Each record begins with a length byte L and spans L + 1 bytes, so L
                             // = 13 gives a 14-byte record.
-                            Int32 len = Convert.ToInt32(vidBuffer[index]);
-                            byte[] vid_array = new byte[len + 1];
-                            System.Buffer.BlockCopy(vidBuffer, (int)index, vid_array, 0, vid_array.Length);
-                            buffer.Add(vid_array);
+                            int len = records[index];
+                            byte[] record = new byte[len + 1];
+                            System.Buffer.BlockCopy(records, index, record, 0, record.Length);
+                            buffer.Add(record);
                             index += len + 1;
                         }
                         catch (System.Exception)
@@ -370,7 +368,6 @@ namespace OR2127API
             System.Threading.Thread.Sleep(50);
             // The reply is only drained so that it does not prefix the next command's read.
             ReaderUtil.GetInstance().ReadData();
-            return;
         }
     }
 }

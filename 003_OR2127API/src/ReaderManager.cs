@@ -45,17 +45,12 @@ namespace OR2127API
         /// <returns></returns>
         public bool ConTCP(string ip, int port, out string str)
         {
-            string msg;
-            if (readerUtil.ConnectTcp(ip, port, out msg))
+            if (readerUtil.ConnectTcp(ip, port, out str))
             {
                 str = null;
                 return true;
             }
-            else
-            {
-                str = msg;
-                return false;
-            }
+            return false;
         }
         public void DicConTCP()
         {
@@ -146,14 +141,14 @@ namespace OR2127API
                             List<byte[]> buffer = ReaderAPI.GetTagData(tagCount);
                             if (buffer != null)
                             {
-                                foreach (byte[] vid in buffer)
+                                foreach (byte[] record in buffer)
                                 {
-                                    int EPCCount = (vid[0]);
-                                    int AntId = (vid[1]);
+                                    int recordLength = record[0];
+                                    int AntId = record[1];
                                     // The record length byte covers the antenna byte plus the EPC,
                                     // so the EPC is one byte shorter than that length.
-                                    byte[] EPCBuffer = new byte[EPCCount - 1];
-                                    System.Buffer.BlockCopy(vid, 2, EPCBuffer, 0, EPCBuffer.Length);
+                                    byte[] EPCBuffer = new byte[recordLength - 1];
+                                    System.Buffer.BlockCopy(record, 2, EPCBuffer, 0, EPCBuffer.Length);
                                     string EPC = HFManage.ByteArrayToHexString(EPCBuffer);
                                     if (InventoryTag != null)
                                     {
@@ -237,7 +232,6 @@ namespace OR2127API
         public void ReSet()
         {
             ReaderAPI.ReSet();
-            return;
         }
 
         /// <summary>

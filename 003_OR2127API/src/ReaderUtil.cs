@@ -21,7 +21,7 @@ namespace OR2127API
         /// 1--tcp被连接
         /// 2--串口被连接
         /// </summary>
-        static int statu;
+        static int state;
         public static ReaderUtil GetInstance()
         {
             if (instance == null)
@@ -52,7 +52,7 @@ namespace OR2127API
                 clientSock.Connect(localEndPoint);
                 // The state is only set after a successful connect, so a failed attempt leaves no
                 // link open.
-                statu = 1;
+                state = 1;
             }
             catch (Exception ex)
             {
@@ -83,7 +83,7 @@ namespace OR2127API
                 serialPort.DataBits = 8;
                 serialPort.Handshake = Handshake.None;
                 serialPort.Open();
-                statu = 2;
+                state = 2;
             }
             catch
             {
@@ -96,15 +96,15 @@ namespace OR2127API
         /// </summary>
         public void CloseCon()
         {
-            if (statu == 1)
+            if (state == 1)
             {
                 clientSock.Close();
-                statu = 0;
+                state = 0;
             }
-            else if (statu == 2)
+            else if (state == 2)
             {
                 serialPort.Close();
-                statu = 0;
+                state = 0;
             }
 
         }
@@ -114,7 +114,7 @@ namespace OR2127API
         public void CloseCom()
         {
             serialPort.Close();
-            statu = 0;
+            state = 0;
         }
         /// <summary>
         /// 断开TCP
@@ -122,7 +122,7 @@ namespace OR2127API
         public void DisConTCP()
         {
             clientSock.Close();
-            statu = 0;
+            state = 0;
         }
         /// <summary>
         /// 发送数据
@@ -132,11 +132,11 @@ namespace OR2127API
         {
             try
             {
-                if (statu == 1)
+                if (state == 1)
                 {
                     clientSock.Send(buffer);
                 }
-                else if (statu == 2)
+                else if (state == 2)
                 {
                     serialPort.Write(buffer, 0, buffer.Length);
                 }
@@ -155,18 +155,18 @@ namespace OR2127API
         /// </summary>
         public byte[] ReadData()
         {
-            if (statu == 1)
+            if (state == 1)
             {
                 // 数据接收  
                 byte[] buffer = new byte[1024 * 1020];
                 // Receive blocks until data arrives and returns whatever a single call yields,
                 // which may be a partial or merged frame.
                 int length = clientSock.Receive(buffer);
-                buffer = buffer.Skip(0).Take(length).ToArray();
+                buffer = buffer.Take(length).ToArray();
                 return buffer;
 
             }
-            else if (statu == 2)
+            else if (state == 2)
             {
                 // The serial path reads only what is already buffered, so with nothing pending it
                 // returns an empty array rather than null.
