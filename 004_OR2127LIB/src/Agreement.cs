@@ -11,8 +11,7 @@ namespace OR2127LIB
     public class Agreement
     {
         /// <summary>
-        /// Frame head byte. HexUtil.Decode splits incoming data on this same value, so the two must
-        /// stay in step.
+        /// Frame head byte. HexUtil.Decode splits incoming data on it.
         /// </summary>
         public const byte HEAD = 0xA5;
         /// <summary>
@@ -31,11 +30,10 @@ namespace OR2127LIB
         /// <returns></returns>
         public static byte[] SendBytes(byte cmd, byte[] data = null)
         {
-            // Despite its name, this flag is true when a payload was given. Both the length and
-            // the copy loop depend on it.
-            bool dataIsNull = (data != null);
+            // True when a payload was given. Both the length and the copy loop depend on it.
+            bool hasData = data != null;
             // Example: a one-byte payload gives a 5-byte frame. A null payload gives 4 bytes.
-            var bytesLength = dataIsNull ? data.Length + DEFAULT_DATA_LEN : DEFAULT_DATA_LEN;
+            var bytesLength = hasData ? data.Length + DEFAULT_DATA_LEN : DEFAULT_DATA_LEN;
             byte[] sendBytes = new byte[bytesLength];
             sendBytes[0] = HEAD;
             // The length byte counts only the payload, not the whole frame. Both null and empty
@@ -44,7 +42,7 @@ namespace OR2127LIB
             sendBytes[1] = bytesLength == DEFAULT_DATA_LEN ? (byte)0 : (byte)data.Length;
             sendBytes[2] = cmd;
 
-            if (dataIsNull)
+            if (hasData)
             {
                 // The payload starts at index 3, right after head, length and command, and ends
                 // just before the checksum slot.
@@ -81,8 +79,7 @@ namespace OR2127LIB
             }
             // Keeps only the low 8 bits of the sum. Example: A5 00 53 gives 0x00 + 0x53 = 0x53, so
             // the frame is A5 00 53 53.
-            byte result = (byte)(sum & 0xFF);
-            return result;
+            return (byte)(sum & 0xFF);
         }
 
         /// <summary>

@@ -21,8 +21,8 @@ namespace OR2127LIB
         {
             // Two hex digits per byte. The capacity of three per byte is only a size hint.
             StringBuilder builder = new StringBuilder(data.Length * 3);
-            foreach (byte data2 in data)
-                builder.Append(Convert.ToString(data2, 16).PadLeft(2, '0'));
+            foreach (byte b in data)
+                builder.Append(Convert.ToString(b, 16).PadLeft(2, '0'));
             return builder.ToString().ToUpper();
         }
 
@@ -31,7 +31,7 @@ namespace OR2127LIB
         /// </summary>
         /// <param name="hexString"></param>
         /// <returns></returns>
-        public static byte[] StrToToHexByte(string hexString)
+        public static byte[] StrToHexByte(string hexString)
         {
             // Spaces are removed first, so "A5 00" and "A500" parse the same way.
             hexString = hexString.Replace(" ", "");
@@ -46,18 +46,17 @@ namespace OR2127LIB
         /// <summary>
         /// int转byte 
         /// </summary>
-        /// <param name="vel">int值</param>
+        /// <param name="value">int值</param>
         /// <returns></returns>
-        public static byte HexToByte(int vel)
+        public static byte IntToByte(int value)
         {
             // Only the lowest byte is returned. Example: 0x1234 gives 0x34. The higher bytes are
             // computed but not used.
-            int temp = vel;
             byte[] b = new byte[4];
-            b[0] = (byte)(temp & 0xff);
-            b[1] = (byte)(temp >> 8 & 0xff);
-            b[2] = (byte)(temp >> 16 & 0xff);
-            b[3] = (byte)(temp >> 24 & 0xff);
+            b[0] = (byte)(value & 0xff);
+            b[1] = (byte)(value >> 8 & 0xff);
+            b[2] = (byte)(value >> 16 & 0xff);
+            b[3] = (byte)(value >> 24 & 0xff);
             return b[0];
         }
         /// <summary>
@@ -70,23 +69,21 @@ namespace OR2127LIB
         {
             // Reads four bytes little-endian starting at offset, so src needs at least offset+4
             // bytes. Example: {01,00,00,00} gives 1.
-            int value = (int)((src[offset] & 0xFF)
+            return (src[offset] & 0xFF)
                 | ((src[offset + 1] & 0xFF) << 8)
                 | ((src[offset + 2] & 0xFF) << 16)
-                | ((src[offset + 3] & 0xFF) << 24));
-            return value;
+                | ((src[offset + 3] & 0xFF) << 24);
         }
         /// <summary>
         /// byte[]转int 不够填0
         /// </summary>
         /// <param name="pc"></param>
         /// <returns></returns>
-        public static int ByteArryToInt(byte[] pc)
+        public static int ByteArrayToInt(byte[] pc)
         {
             // BitConverter needs at least four bytes and throws otherwise. On the .NET Framework,
             // which runs on little-endian platforms, this matches BytesToInt at offset 0.
-            int value = BitConverter.ToInt32(pc, 0);
-            return value;
+            return BitConverter.ToInt32(pc, 0);
         }
 
         /// <summary>
@@ -145,9 +142,8 @@ namespace OR2127LIB
         /// <returns></returns>
         public static byte[][] Decode(byte[] bytes)
         {
-            // Must match Agreement.HEAD. Any A5 byte inside a payload or checksum also starts a
-            // new chunk, so such a frame is split in two.
-            byte startByte = 0xA5;
+            // Any A5 byte inside a payload or checksum also starts a new chunk, so such a frame is
+            // split in two.
             //先创建很大的byte
             List<byte>[] list = new List<byte>[bytes.Length + 1];
             // Slot 0 collects any bytes that arrive before the first head. It is dropped from the
@@ -157,7 +153,7 @@ namespace OR2127LIB
 
             foreach(byte bt in bytes)
             {
-                if (bt != startByte)
+                if (bt != Agreement.HEAD)
                 {
                     list[index].Add(bt);
                 }
@@ -165,7 +161,7 @@ namespace OR2127LIB
                 {
                     index++;
                     list[index] = new List<byte>();
-                    list[index].Add(startByte);
+                    list[index].Add(Agreement.HEAD);
                 }
                 
             }

@@ -749,15 +749,15 @@ namespace OR2127LIB
             // The payload order is password, area, start, length, then data. It must keep this
             // order to match the WriteTag frame. All parts are variable length except the three
             // one-byte fields.
-            byte[] accessPassword = HexUtil.StrToToHexByte(pwd);
+            byte[] accessPassword = HexUtil.StrToHexByte(pwd);
             byte[] storageArea = { (byte)area };
             // addr and length are cut to one byte each. Values above 255 wrap, for example 256
             // becomes 0.
             byte[] start = { (byte)addr };
             byte[] len = { (byte)length };
             // Data and password are hex text. Spaces are allowed, and an odd digit count gets a 0
-            // appended in StrToToHexByte.
-            byte[] sectionData = HexUtil.StrToToHexByte(data);
+            // appended in StrToHexByte.
+            byte[] sectionData = HexUtil.StrToHexByte(data);
             byte[] send = new byte[accessPassword.Length + storageArea.Length + start.Length + len.Length + sectionData.Length];
             accessPassword.CopyTo(send, 0);
             storageArea.CopyTo(send, accessPassword.Length);

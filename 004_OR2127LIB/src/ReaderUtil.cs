@@ -296,7 +296,7 @@ namespace OR2127LIB
 
         private static byte[] Password(string pwd, params int[] values)
         {
-            return HexUtil.StrToToHexByte(pwd).Concat(values.Select(v => (byte)v)).ToArray();
+            return HexUtil.StrToHexByte(pwd).Concat(values.Select(v => (byte)v)).ToArray();
         }
 
         public bool RestReader(out string msg)
@@ -552,7 +552,7 @@ namespace OR2127LIB
 
         public bool SetTagFilter(string data, out string msg)
         {
-            return Set(Agreement.SetTagFilter(HexUtil.StrToToHexByte(data)), out msg);
+            return Set(Agreement.SetTagFilter(HexUtil.StrToHexByte(data)), out msg);
         }
     }
 }
