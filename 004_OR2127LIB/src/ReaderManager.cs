@@ -21,7 +21,7 @@ namespace OR2127LIB
         /// </summary>
         public ReaderManager()
         {
-            ReaderUtil.GetInstance().Inventory += new ReaderUtil.InventoryHandle(ReaderManager_Inventory);
+            ReaderUtil.GetInstance().Inventory += ReaderManager_Inventory;
         }
 
         /// <summary>
@@ -48,17 +48,12 @@ namespace OR2127LIB
         public bool ConSerialPort(string com, int baudRate, out string msg)
         {
             // On success msg is always set to empty, even if ReaderUtil returned text.
-            string datamsg;
-            if (ReaderUtil.GetInstance().ConnectSerialPort(com, baudRate, out datamsg))
+            if (ReaderUtil.GetInstance().ConnectSerialPort(com, baudRate, out msg))
             {
                 msg = "";
                 return true;
             }
-            else
-            {
-                msg = datamsg;
-                return false;
-            }
+            return false;
         }
 
 
@@ -90,11 +85,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool RestReader(out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().RestReader(out datamsg);
-            msg = datamsg;
-            return result;
+            return ReaderUtil.GetInstance().RestReader(out msg);
         }
 
         /// <summary>
@@ -105,11 +96,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool ReFactory(out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().ReFactory(out datamsg);
-            msg = datamsg;
-            return result;
+            return ReaderUtil.GetInstance().ReFactory(out msg);
         }
         /// <summary>
         /// ====> 接口API <====
@@ -119,11 +106,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool GetVersion(out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetVersion(out datamsg);
-            msg = datamsg;
-            return result;
+            return ReaderUtil.GetInstance().GetVersion(out msg);
         }
 
         /// <summary>
@@ -144,11 +127,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool GetSerialNumber(out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetSerialNumber(out datamsg);
-            msg = datamsg;
-            return result;
+            return ReaderUtil.GetInstance().GetSerialNumber(out msg);
         }
 
         /// <summary>
@@ -159,11 +138,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool GetMAC(out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetMAC(out datamsg);
-            msg = datamsg;
-            return result;
+            return ReaderUtil.GetInstance().GetMAC(out msg);
         }
 
         /// <summary>
@@ -174,12 +149,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public IPEntity GetIP(out string msg)
         {
-            IPEntity result;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetIP(out datamsg);
-            msg = datamsg;
-
-            return result;
+            return ReaderUtil.GetInstance().GetIP(out msg);
         }
 
         /// <summary>
@@ -191,12 +161,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool SetIP(IPEntity ip, out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().SetIP(ip, out datamsg);
-            msg = datamsg;
-
-            return result;
+            return ReaderUtil.GetInstance().SetIP(ip, out msg);
         }
 
         /// <summary>
@@ -207,11 +172,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public int GetLedBuzzer(out string msg)
         {
-            int result = 0x00;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetLedBuzzer(out datamsg);
-            msg = datamsg;
-            return result;
+            return ReaderUtil.GetInstance().GetLedBuzzer(out msg);
         }
 
         /// <summary>
@@ -223,11 +184,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool SetLedBuzzer(int type, out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().SetLedBuzzer(type, out datamsg);
-            msg = datamsg;
-            return result;
+            return ReaderUtil.GetInstance().SetLedBuzzer(type, out msg);
         }
 
         /// <summary>
@@ -238,11 +195,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public int GetPower(out string msg)
         {
-            int result = 0x00;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetPower(out datamsg);
-            msg = datamsg;
-            return result;
+            return ReaderUtil.GetInstance().GetPower(out msg);
         }
 
         /// <summary>
@@ -254,12 +207,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool SetPower(int power, out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().SetPower(power, out datamsg);
-            msg = datamsg;
-
-            return result;
+            return ReaderUtil.GetInstance().SetPower(power, out msg);
         }
 
         /// <summary>
@@ -270,11 +218,7 @@ namespace OR2127LIB
         /// <returns>返回1表示true状态</returns>
         public int GetFastID(out string msg)
         {
-            int result = 0x00;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetFastID(out datamsg);
-            msg = datamsg;
-            return result;
+            return ReaderUtil.GetInstance().GetFastID(out msg);
         }
 
         /// <summary>
@@ -286,12 +230,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool SetFastID(int fastID, out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().SetFastID(fastID, out datamsg);
-            msg = datamsg;
-
-            return result;
+            return ReaderUtil.GetInstance().SetFastID(fastID, out msg);
         }
 
         /// <summary>
@@ -302,11 +241,7 @@ namespace OR2127LIB
         /// <returns>返回1表示2号频段</returns>
         public int GetFrequency(out string msg)
         {
-            int result = 0x00;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetFrequency(out datamsg);
-            msg = datamsg;
-            return result;
+            return ReaderUtil.GetInstance().GetFrequency(out msg);
         }
 
         /// <summary>
@@ -318,11 +253,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool SetFrequency(int frequency, out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().SetFrequency(frequency, out datamsg);
-            msg = datamsg;
-            return result;
+            return ReaderUtil.GetInstance().SetFrequency(frequency, out msg);
         }
 
         /// <summary>
@@ -333,12 +264,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public int GetMode(out string msg)
         {
-            int result = 0x00;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetMode(out datamsg);
-            msg = datamsg;
-
-            return result;
+            return ReaderUtil.GetInstance().GetMode(out msg);
         }
 
         /// <summary>
@@ -350,12 +276,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool SetMode(int mode, out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().SetMode(mode, out datamsg);
-            msg = datamsg;
-
-            return result;
+            return ReaderUtil.GetInstance().SetMode(mode, out msg);
         }
 
         /// <summary>
@@ -366,18 +287,15 @@ namespace OR2127LIB
         /// <returns></returns>
         public byte[] GetGPIOMode(out string msg)
         {
-            byte[] result = null;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetGPIOMode(out datamsg);
-            msg = datamsg;
+            byte[] result = ReaderUtil.GetInstance().GetGPIOMode(out msg);
             if (result == null)
             {
                 return null;
             }
             // Only the low four bits of the first returned byte are unpacked, bit 0 first, to
             // match the order SetGPIOMode writes. The reply must have at least one byte.
-            BitArray imsg = new BitArray(result);
-            byte[] resultBytes = { imsg[0] ? (byte)1 : (byte)0, imsg[1] ? (byte)1 : (byte)0, imsg[2] ? (byte)1 : (byte)0, imsg[3] ? (byte)1 : (byte)0 };
+            BitArray bits = new BitArray(result);
+            byte[] resultBytes = { bits[0] ? (byte)1 : (byte)0, bits[1] ? (byte)1 : (byte)0, bits[2] ? (byte)1 : (byte)0, bits[3] ? (byte)1 : (byte)0 };
             return resultBytes;
         }
 
@@ -397,20 +315,15 @@ namespace OR2127LIB
             // 0. Only the value 1 sets a bit, so any other value counts as 0. Example: gpo1=1,
             // gpi2=1 gives 0x09.
             BitArray bit = new BitArray(8);
-            bit[0] = gpo1 == 1 ? true : false;
-            bit[1] = gpo2 == 1 ? true : false;
-            bit[2] = gpi1 == 1 ? true : false;
-            bit[3] = gpi2 == 1 ? true : false;
+            bit[0] = gpo1 == 1;
+            bit[1] = gpo2 == 1;
+            bit[2] = gpi1 == 1;
+            bit[3] = gpi2 == 1;
             bit[4] = false;
             bit[5] = false;
             bit[6] = false;
             bit[7] = false;
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().SetGPIOMode((byte)HexUtil.BitToInt(bit), out datamsg);
-            msg = datamsg;
-
-            return result;
+            return ReaderUtil.GetInstance().SetGPIOMode((byte)HexUtil.BitToInt(bit), out msg);
         }
 
         /// <summary>
@@ -436,11 +349,7 @@ namespace OR2127LIB
             bit[5] = b5 == 1;
             bit[6] = false;
             bit[7] = false;
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().SetGPO((byte)HexUtil.BitToInt(bit), out datamsg);
-            msg = datamsg;
-            return result;
+            return ReaderUtil.GetInstance().SetGPO((byte)HexUtil.BitToInt(bit), out msg);
         }
 
         /// <summary>
@@ -451,17 +360,14 @@ namespace OR2127LIB
         /// <returns></returns>
         public byte[] GetGPI(out string msg)
         {
-            byte[] result = null;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetGPI(out datamsg);
-            msg = datamsg;
+            byte[] result = ReaderUtil.GetInstance().GetGPI(out msg);
             if (result == null)
             {
                 return null;
             }
-            BitArray imsg = new BitArray(result);
+            BitArray bits = new BitArray(result);
             // Only the two lowest bits of the reply are returned, as GPI1 and GPI2.
-            byte[] resultBytes = { imsg[0] ? (byte)1 : (byte)0, imsg[1] ? (byte)1 : (byte)0 };
+            byte[] resultBytes = { bits[0] ? (byte)1 : (byte)0, bits[1] ? (byte)1 : (byte)0 };
             return resultBytes;
         }
 
@@ -487,11 +393,7 @@ namespace OR2127LIB
             bit[5] = false;
             bit[6] = false;
             bit[7] = false;
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().SetOutPort((byte)HexUtil.BitToInt(bit), out datamsg);
-            msg = datamsg;
-            return result;
+            return ReaderUtil.GetInstance().SetOutPort((byte)HexUtil.BitToInt(bit), out msg);
         }
 
         /// <summary>
@@ -502,13 +404,10 @@ namespace OR2127LIB
         /// <returns></returns>
         public byte[] GetOutPort(out string msg)
         {
-            byte[] result = null;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetOutPort(out datamsg);
-            msg = datamsg;
+            byte[] result = ReaderUtil.GetInstance().GetOutPort(out msg);
             if (result == null) return null;
-            BitArray imsg = new BitArray(result);
-            byte[] resultBytes = { imsg[0] ? (byte)1 : (byte)0, imsg[1] ? (byte)1 : (byte)0, imsg[2] ? (byte)1 : (byte)0, imsg[3] ? (byte)1 : (byte)0 };
+            BitArray bits = new BitArray(result);
+            byte[] resultBytes = { bits[0] ? (byte)1 : (byte)0, bits[1] ? (byte)1 : (byte)0, bits[2] ? (byte)1 : (byte)0, bits[3] ? (byte)1 : (byte)0 };
             return resultBytes;
         }
 
@@ -523,11 +422,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool SetReadArea(int storageArea, int start, int length, out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().SetReadArea(storageArea, start, length, out datamsg);
-            msg = datamsg;
-            return result;
+            return ReaderUtil.GetInstance().SetReadArea(storageArea, start, length, out msg);
         }
 
         /// <summary>
@@ -538,12 +433,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public byte[] GetReadArea(out string msg)
         {
-            byte[] result = null;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetReadArea(out datamsg);
-            msg = datamsg;
-            if (result == null) return null;
-            return result;
+            return ReaderUtil.GetInstance().GetReadArea(out msg);
         }
 
         /// <summary>
@@ -555,12 +445,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool SetInterval(int interval, out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().SetInterval(interval, out datamsg);
-            msg = datamsg;
-
-            return result;
+            return ReaderUtil.GetInstance().SetInterval(interval, out msg);
         }
 
         /// <summary>
@@ -571,12 +456,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public int GetInterval(out string msg)
         {
-            int result = 0x00;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetInterval(out datamsg);
-            msg = datamsg;
-
-            return result;
+            return ReaderUtil.GetInstance().GetInterval(out msg);
         }
 
         /// <summary>
@@ -589,13 +469,8 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool SetDistinct(bool dis, int time, out string msg)
         {
-            bool result = false;
-            string datamsg;
             // The bool is sent to the device as 1 or 0.
-            result = ReaderUtil.GetInstance().SetDistinct(dis ? 1 : 0, time, out datamsg);
-            msg = datamsg;
-
-            return result;
+            return ReaderUtil.GetInstance().SetDistinct(dis ? 1 : 0, time, out msg);
         }
         /// <summary>
         /// ====> 接口API <====
@@ -605,13 +480,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public byte[] GetDistinct(out string msg)
         {
-            byte[] result = null;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetDistinct(out datamsg);
-            msg = datamsg;
-
-            if (result == null) return null;
-            return result;
+            return ReaderUtil.GetInstance().GetDistinct(out msg);
         }
 
         /// <summary>
@@ -623,12 +492,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool SetAlarm(int time, out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().SetAlarm(time, out datamsg);
-            msg = datamsg;
-
-            return result;
+            return ReaderUtil.GetInstance().SetAlarm(time, out msg);
         }
 
         /// <summary>
@@ -639,12 +503,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public int GetAlarm(out string msg)
         {
-            int result = 0x00;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetAlarm(out datamsg);
-            msg = datamsg;
-
-            return result;
+            return ReaderUtil.GetInstance().GetAlarm(out msg);
         }
         /// <summary>
         /// ====> 接口API <====
@@ -658,13 +517,8 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool SetIArea(bool isDis, int invArea, int addr, int length, out string msg)
         {
-            bool result = false;
-            string datamsg;
             // isDis is turned into 1 or 0. The frame layout is built inside ReaderUtil.
-            result = ReaderUtil.GetInstance().SetInventoryArea(isDis ? 1 : 0, invArea, addr, length, out datamsg);
-            msg = datamsg;
-
-            return result;
+            return ReaderUtil.GetInstance().SetInventoryArea(isDis ? 1 : 0, invArea, addr, length, out msg);
         }
 
         /// <summary>
@@ -675,13 +529,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public byte[] GetIArea(out string msg)
         {
-            byte[] result = null;
-            string datamsg;
-            result = ReaderUtil.GetInstance().GetInventoryArea(out datamsg);
-            msg = datamsg;
-
-            if (result == null) return null;
-            return result;
+            return ReaderUtil.GetInstance().GetInventoryArea(out msg);
         }
 
         /// <summary>
@@ -691,11 +539,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool Inventory(out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().OpenInventory(out datamsg);
-            msg = datamsg;
-            return result;
+            return ReaderUtil.GetInstance().OpenInventory(out msg);
         }
 
 
@@ -719,10 +563,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public string ReadTag(string pwd, int area, int addr, int length, out string msg)
         {
-            byte[] resultmsg = null;
-            string datamsg;
-            resultmsg = ReaderUtil.GetInstance().ReadTag(pwd, area, addr, length, out datamsg);
-            msg = datamsg;
+            byte[] resultmsg = ReaderUtil.GetInstance().ReadTag(pwd, area, addr, length, out msg);
 
             // An empty string means a failed or empty read. The reason is in msg.
             if (resultmsg != null && resultmsg.Length != 0)
@@ -766,11 +607,7 @@ namespace OR2127LIB
             // The length byte is sent as the caller gave it. It is not checked against the actual
             // number of data bytes.
             sectionData.CopyTo(send, accessPassword.Length + storageArea.Length + start.Length + len.Length);
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().WriteTag(send, out datamsg);
-            msg = datamsg;
-            return result;
+            return ReaderUtil.GetInstance().WriteTag(send, out msg);
         }
 
         /// <summary>
@@ -783,12 +620,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool LockTag(string pwd, int status, out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().LockTag(pwd, status, out datamsg);
-            msg = datamsg;
-
-            return result;
+            return ReaderUtil.GetInstance().LockTag(pwd, status, out msg);
         }
 
         /// <summary>
@@ -801,12 +633,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool KillTag(string pwd, int status, out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().KillTag(pwd, status, out datamsg);
-            msg = datamsg;
-
-            return result;
+            return ReaderUtil.GetInstance().KillTag(pwd, status, out msg);
         }
 
         /// <summary>
@@ -818,12 +645,7 @@ namespace OR2127LIB
         /// <returns></returns>
         public bool SetTagFilter(string data, out string msg)
         {
-            bool result = false;
-            string datamsg;
-            result = ReaderUtil.GetInstance().SetTagFilter(data, out datamsg);
-            msg = datamsg;
-
-            return result;
+            return ReaderUtil.GetInstance().SetTagFilter(data, out msg);
         }
 
 
