@@ -342,15 +342,7 @@ namespace OR2127.UserControls
 
         private void BtISetArea_Click(object sender, RoutedEventArgs e)
         {
-            bool isdis;
-            if (cbIsDis.IsChecked == true)
-            {
-                isdis = true;
-            }
-            else
-            {
-                isdis = false;
-            }
+            bool isdis = cbIsDis.IsChecked == true;
 
             int iArea = -1;
 

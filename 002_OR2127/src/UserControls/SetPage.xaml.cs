@@ -66,23 +66,23 @@ namespace OR2127.UserControls
         private void BtSetMode_Click(object sender, RoutedEventArgs e)
         {
             string error;
-            int flg = -1;
+            int mode = -1;
             if (rbML.IsChecked == true)
             {
-                flg = 0;
+                mode = 0;
             }
             else if (rbZD.IsChecked == true)
             {
-                flg = 1;
+                mode = 1;
                 
             }
             else if (rbCF.IsChecked == true)
             {
-                flg = 2;
+                mode = 2;
                
             }
             // The error text goes only to the console, whether or not the call succeeds.
-            if (mainWindow.readerManager.SetMode(flg, out error))
+            if (mainWindow.readerManager.SetMode(mode, out error))
                 mainWindow.LogShow("模式设置成功");
             else
                 mainWindow.LogShow("模式设置失败");
@@ -150,9 +150,8 @@ namespace OR2127.UserControls
 
         private void BtGetFrequency_Click(object sender, RoutedEventArgs e)
         {
-            int value;
             string error;
-            value = mainWindow.readerManager.GetFrequency(out error);
+            int value = mainWindow.readerManager.GetFrequency(out error);
             // Decodes with the same single-bit codes BtSetFrequency_Click sends; any other value,
             // for example 0x03, leaves the box blank.
             switch (value)

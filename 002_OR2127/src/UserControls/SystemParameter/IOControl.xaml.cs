@@ -26,9 +26,7 @@ namespace OR2127.UserControls.SystemParameter
         /// </summary>
         private void BtGetGPI_Click(object sender, RoutedEventArgs e)
         {
-            byte[] result;
-            string error;
-            result = mainWindow.readerManager.GetGPI(out error);
+            byte[] result = mainWindow.readerManager.GetGPI(out string error);
             if (result == null)
             {
                 return;
@@ -91,9 +89,7 @@ namespace OR2127.UserControls.SystemParameter
 
         private void BtGetGPIMode_Click(object sender, RoutedEventArgs e)
         {
-            byte[] result;
-            string error;
-            result = mainWindow.readerManager.GetGPIOMode(out error);
+            byte[] result = mainWindow.readerManager.GetGPIOMode(out string error);
             if (result == null)
             {
                 return;
