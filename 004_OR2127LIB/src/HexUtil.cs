@@ -144,7 +144,6 @@ namespace OR2127LIB
         {
             // Any A5 byte inside a payload or checksum also starts a new chunk, so such a frame is
             // split in two.
-            //先创建很大的byte
             List<byte>[] list = new List<byte>[bytes.Length + 1];
             // Slot 0 collects any bytes that arrive before the first head. It is dropped from the
             // result.
